@@ -1,0 +1,88 @@
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using System.Diagnostics;
+using System.Net;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+
+namespace WindowsPhoneApp1
+{
+    public partial class App : Application
+    {
+        public PhoneApplicationFrame RootFrame { get; private set; }
+
+        private bool phoneApplicationInitialized = false;
+
+        public App()
+        {
+            UnhandledException += Application_UnhandledException;
+
+            if (Debugger.IsAttached)
+            {
+                Application.Current.Host.Settings.EnableFrameRateCounter = true;
+            }
+
+            InitializeComponent();
+
+            InitializePhoneApplication();
+        }
+
+        private void Application_Launching(object sender, LaunchingEventArgs e)
+        {
+        }
+
+        private void Application_Activated(object sender, ActivatedEventArgs e)
+        {
+        }
+
+        private void Application_Deactivated(object sender, DeactivatedEventArgs e)
+        {
+        }
+
+        private void Application_Closing(object sender, ClosingEventArgs e)
+        {
+        }
+
+        private void RootFrame_NavigationFailed(object sender, System.Windows.Navigation.NavigationFailedEventArgs e)
+        {
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
+        }
+        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+        {
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
+        }
+
+        private void InitializePhoneApplication()
+        {
+            if (phoneApplicationInitialized)
+                return;
+
+            RootFrame = new PhoneApplicationFrame();
+            RootFrame.Navigated += CompleteInitializePhoneApplication;
+            RootFrame.NavigationFailed += RootFrame_NavigationFailed;
+            phoneApplicationInitialized = true;
+        }
+
+        private void CompleteInitializePhoneApplication(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            if (RootVisual != RootFrame)
+                RootVisual = RootFrame;
+
+            RootFrame.Navigated -= CompleteInitializePhoneApplication;
+        }
+
+        public static bool Loged { get; set; }
+        public static bool Owner { get; set; }
+        public static CookieContainer Cookies { get; set; }
+        public static string Query { get; set; }
+        public static string PublishUrl { get; set; }
+    }
+}
