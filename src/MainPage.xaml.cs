@@ -78,6 +78,8 @@ namespace WindowsPhoneApp1
         {
             Regex r = new Regex(@"(?i)<br /><a href=""home\.php\?uid=(\d+)([^""]+)"">([^<]+)</a>(.+?)&nbsp;");
             Regex rep = new Regex("<.+?>");
+            grid1.Children.Clear();
+            grid1.RowDefinitions.Clear();
             var m = r.Match(str);
             int i = 0;
             while (m.Success)
