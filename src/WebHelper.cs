@@ -47,8 +47,10 @@ namespace WindowsPhoneApp1
         private void ResponseCallback(IAsyncResult result)
         {
             HttpWebRequest req = (HttpWebRequest)result.AsyncState;
-            WebResponse response = req.EndGetResponse(result);
-            using (Stream stream = response.GetResponseStream())
+            WebResponse response;
+            try { response = req.EndGetResponse(result); }
+            catch (WebException e) { response = e.Response; }
+            using (Stream stream = response == null ? Stream.Null : response.GetResponseStream())
             {
                 using (StreamReader read = new StreamReader(stream))
                 {

@@ -88,7 +88,12 @@ public sealed class AppTests : IDisposable
     [Fact]
     public void SignInRefusesAWrongPasswordAndOpensTheOwnList()
     {
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1");
         SignIn("ann", "wrong");
+        Until(() => Find<Button>("button1").IsEnabled);
+        WebRequest.DefaultWebProxy = new WebProxy(site.Urls.First());
+
+        Tap("button1");
         Assert.IsType<Login>(Page);
         Until(() => Find<TextBlock>("textBlock3").Text == "用户名或密码错误！" && Find<Button>("button1").IsEnabled);
 
