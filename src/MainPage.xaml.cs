@@ -173,11 +173,11 @@ namespace WindowsPhoneApp1
             });
             if (html.Contains(">发布成功!</a>"))
             {
-                MessageBox.Show("发布成功！");
+                this.Dispatcher.BeginInvoke(delegate { MessageBox.Show("发布成功！"); });
                 DoCallback(html);
                 return;
             }
-            MessageBox.Show("发布失败！");
+            this.Dispatcher.BeginInvoke(delegate { MessageBox.Show("发布失败！"); });
         }
     }
 }

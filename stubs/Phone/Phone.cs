@@ -1,5 +1,6 @@
 // Stand-in for the Windows Phone 7 platform (Silverlight for Windows Phone), a host that doesn't run here:
-// only the types and members that src/, its XAML and the emulator use. Nothing is drawn; there is no UI thread.
+// only the types and members that src/, its XAML and the emulator use. Nothing is drawn; there is no UI thread:
+// the Dispatcher's lock stands for it, and MessageBox.Show refuses a caller that doesn't hold it.
 using Microsoft.Phone.Controls;
 using System;
 using System.Collections;
@@ -107,6 +108,8 @@ namespace System.Windows
     {
         public static void Show(string messageBoxText)
         {
+            if (!System.Threading.Monitor.IsEntered(DependencyObject.dispatcher))
+                throw new UnauthorizedAccessException("Invalid cross-thread access.");
             Console.WriteLine("MessageBox: " + messageBoxText);
         }
     }
@@ -127,7 +130,7 @@ namespace System.Windows
 
     public class DependencyObject
     {
-        static readonly Dispatcher dispatcher = new Dispatcher();
+        internal static readonly Dispatcher dispatcher = new Dispatcher();
         public Dispatcher Dispatcher => dispatcher;
     }
 
