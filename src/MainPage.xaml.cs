@@ -34,6 +34,7 @@ namespace WindowsPhoneApp1
             txtCon.Visibility = Visibility.Collapsed;
             btnAdd.Visibility = Visibility.Collapsed;
             
+            web = new WebHelper();
             web.CallBack = new WebHelper.WebCallBack(DoCallback);
             web.Data = null;
             if (App.Owner)
@@ -160,6 +161,7 @@ namespace WindowsPhoneApp1
             //拼接POST数据
             string data = "act=add&rl=0&content=" + HttpUtility.UrlEncode(txtCon.Text);
             //调用发表
+            web = new WebHelper();
             web.CallBack = new WebHelper.WebCallBack(PublishCallback);
             web.Data = data;
             web.DoRequest(url);
