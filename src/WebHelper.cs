@@ -21,16 +21,15 @@ namespace WindowsPhoneApp1
         {
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             req.CookieContainer = App.Cookies;
-            IAsyncResult result=null;
             if(!string.IsNullOrEmpty(Data))
             {
                 req.Method = "POST";
                 req.ContentType = "application/x-www-form-urlencoded";
-                result= req.BeginGetRequestStream(new AsyncCallback(RequestCallback), req);
+                req.BeginGetRequestStream(new AsyncCallback(RequestCallback), req);
             }
             else
             {
-                result = req.BeginGetResponse(new AsyncCallback(ResponseCallback), req);
+                req.BeginGetResponse(new AsyncCallback(ResponseCallback), req);
             }
         }
         private void RequestCallback(IAsyncResult result)
@@ -41,7 +40,7 @@ namespace WindowsPhoneApp1
             stream.Write(data, 0,data.Length);
             stream.Close();
             //获取响应
-            IAsyncResult respons = req.BeginGetResponse(new AsyncCallback(ResponseCallback), req);
+            req.BeginGetResponse(new AsyncCallback(ResponseCallback), req);
 
         }
         private void ResponseCallback(IAsyncResult result)
