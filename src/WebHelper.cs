@@ -64,9 +64,9 @@ namespace WindowsPhoneApp1
         }
         private void DoWebClient(string url)
         {
-            WebClient webCLient = new WebClient();
-            webCLient.OpenReadAsync(new System.Uri(url));
-            webCLient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
+            WebClient webClient = new WebClient();
+            webClient.OpenReadAsync(new System.Uri(url));
+            webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
         }
         void webClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
